@@ -98,7 +98,7 @@ namespace DittoDirectorNative
 			_SQArray* connectionsArray = Module1.DTRemoteDeviceGetConnections(receiver);
 			for (uint i = 0; i < Module1.SQArrayCount(connectionsArray); i++) {
 				_SQDictionary* connection = (_SQDictionary*)Module1.SQArrayObjectAtIndex(connectionsArray, i);
-				if (Module1.SQObjectGetType(connection) == _SQObjectType.Dictionary) {
+				if (Module1.SQObjectGetType(connection) == _SQObjectType.OT_DICTIONARY) {
 					DittoRemoteConnection remoteConnection = new DittoRemoteConnection(connection);
 					remoteConnection.Remote = this;
 					newConnections.Add(remoteConnection);
@@ -138,6 +138,39 @@ namespace DittoDirectorNative
 		public DittoDirectorNative()
 		{
 			devicesWaitingForAuth = null;
+		}
+
+		public void Setup(bool verboseLogging, string apiServer)
+		{
+			Zaltefen.Logger.Start(verboseLogging ? Zaltefen.LogLevel.Verbose : Zaltefen.LogLevel.Info);
+			Zaltefen.Logger.EnableConsoleOutput();
+
+			_SQString* apiServerString = Module1.StringToSQString(apiServer);
+			_SQString* clientName = Module1.StringToSQString(System.Environment.MachineName);
+			remoteClient = Module1.DTRemoteClientCreate(apiServerString, clientName);
+			Module1.SQObjectRelease(apiServerString);
+			Module1.SQObjectRelease(clientName);
+
+			voidContextHandle = System.Runtime.InteropServices.GCHandle.Alloc(this);
+			Module1.DTRemoteClientSetCallbackContext(remoteClient, System.Runtime.InteropServices.GCHandle.ToIntPtr(voidContextHandle).ToPointer());
+			Module1.SetClientCallbacks(remoteClient);
+		}
+
+		public List<DittoRemoteDevice> GetDevices()
+		{
+			List<DittoRemoteDevice> devices = new List<DittoRemoteDevice>();
+			for (_SQList* item = Module1.DTRemoteClientGetDevices(remoteClient); item != null; item = item->next) {
+				devices.Add(new DittoRemoteDevice((_DTRemoteDevice*)item->element));
+			}
+			return devices;
+		}
+
+		// One prompt serves every receiver of the room: true only for the first device waiting on auth.
+		public bool CheckAndAddDevicesWaitingOnAuthIfNeeded(_DTRemoteDevice* device)
+		{
+			bool firstWaiting = devicesWaitingForAuth == null;
+			devicesWaitingForAuth = Module1.SQListAppend(devicesWaitingForAuth, device, 0);
+			return firstWaiting;
 		}
 
 		public void SetNativeCallback(IDittoDirectorCallback callback)

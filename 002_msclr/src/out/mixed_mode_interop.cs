@@ -35,11 +35,11 @@ internal partial class Module1
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public unsafe static extern void* EncodePointer(void* _Ptr);
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void SQLogUpdateLevel(_SQLogLevel level);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void SQLogStart(_SQLogLevel level);
 
@@ -47,15 +47,15 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe int WideCharToMultiByte(uint codePage, uint flags, char* wideChars, int wideCharCount, sbyte* multiBytes, int multiByteSize, sbyte* DefaultChar, int* UsedDefaultChar);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void* AllocateBlock(ulong size);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void SQLogEnableConsoleOutput();
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void delete(void* block, ulong size);
 
@@ -63,15 +63,15 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void __std_exception_copy(__std_exception_data* source, __std_exception_data* destination);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void SQLogEnableSystemOutput();
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void FreeSized(void* block, ulong size);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void FreeBlock(void* block);
 
@@ -79,7 +79,7 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void __std_exception_destroy(__std_exception_data* data);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe int vsnprintf_s(sbyte* buffer, ulong bufferSize, ulong maxCount, sbyte* format, sbyte* arguments);
 
@@ -95,7 +95,7 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe uint FormatMessageW(uint flags, void* source, uint messageId, uint languageId, char* buffer, uint size, sbyte** Arguments);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void delete(void* block);
 
@@ -103,19 +103,19 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void* AllocateLocalMemory(uint flags, ulong size);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe sbyte* SQStringCString(_SQString* obj);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQString* SQStringWithCString(sbyte* cString, uint length);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQObjectType SQObjectGetType(void* obj);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe uint SQStringGetLength(_SQString* obj);
 
@@ -123,40 +123,40 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe sbyte* _strdup(sbyte* _String);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _DTRemoteClient* DTRemoteClientCreate(_SQString* firstString, _SQString* secondString);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQString* DTRemoteClientGetRoomName(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientConnectToDevices(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientSetCallbackContext(_DTRemoteClient* client, void* context);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientApproveDenyReceiverConnection(_DTRemoteClient* client, _DTRemoteDevice* device, int code, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool isApprove);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void SQObjectRelease(void* obj);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientDisconnectReceiverConnection(_DTRemoteClient* client, _DTRemoteDevice* device, int errorCode);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	extern internal static unsafe bool DTRemoteClientGetConfigWithRoomCode(_DTRemoteClient* client, _SQString* roomCode);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe DTRemoteSecurityType DTRemoteClientGetSecurityType(_DTRemoteClient* client);
 
@@ -164,81 +164,81 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe int WSAStartup(ushort versionRequested, WSAData* data);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQList* SQListAppend(_SQList* list, void* newElement, ulong num_bytes_to_copy);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	extern internal static unsafe bool DTRemoteClientIsAnyReceiverConnected(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void SQKVStoreSetWindowsRegistryPath(sbyte* newPath);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void SQLogEnableFileOutput(sbyte* logFileName, sbyte* logDirPath);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQList* DTRemoteClientGetDevices(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQString* __SQStringMakeConstantString(sbyte* cString);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	extern internal static unsafe bool DTRemoteClientGetEnableApproveDeny(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientSetEnableApproveDeny(_DTRemoteClient* client, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool enable);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientSendRoomPassword(_DTRemoteClient* client, _SQString* password);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe DTConfigSearchStatus DTRemoteClientGetConfigStatus(_DTRemoteClient* pClient);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void DTRemoteClientDisconnectFromDevices(_DTRemoteClient* client);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQList* SQListRemove(_SQList* list, void* elementToRemove);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQArray* DTRemoteDeviceGetConnections(_DTRemoteDevice* device);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe _SQString* DTRemoteDeviceGetName(_DTRemoteDevice* pDevice);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe int SQNumberSInt32Value(_SQNumber* obj);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe uint SQArrayCount(_SQArray* array);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void* SQDictionaryObjectForCKey(_SQDictionary* dictionary, sbyte* key);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void* SQArrayObjectAtIndex(_SQArray* array, uint index);
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	extern internal static unsafe bool DTRemoteDeviceGetIsConnected(_DTRemoteDevice* device);
@@ -259,7 +259,7 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void** __current_exception();
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static unsafe void* _getFiberPtrId();
 
@@ -275,7 +275,7 @@ internal partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void abort();
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.InteropServices.DllImport("DittoRemoteCore", CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	extern internal static void __security_init_cookie();
 

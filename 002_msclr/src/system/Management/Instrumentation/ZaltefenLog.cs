@@ -36,6 +36,12 @@ namespace Zaltefen
             LogMessage(LogLevel.Warning, tag, message);
         }
 
+        // _SQLogLevel keeps LogLevel's order, so the cast maps the levels as Start does.
+        public static void LogMessage(LogLevel level, string tag, string message)
+        {
+            Module1.SQLogMessage((_SQLogLevel)level, tag, message);
+        }
+
         public static void EnableConsoleOutput()
         {
             Module1.SQLogEnableConsoleOutput();
