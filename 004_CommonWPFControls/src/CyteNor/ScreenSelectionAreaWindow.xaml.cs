@@ -150,7 +150,7 @@ namespace CyteNor
 
         private void btnCancel_MouseLeave(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Undefined);
+            SetResizeCursor(Square.ResizeDirection.All);
         }
 
         private void btnSelect_MouseEnter(object sender, MouseEventArgs e)
@@ -160,7 +160,7 @@ namespace CyteNor
 
         private void btnSelect_MouseLeave(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Undefined);
+            SetResizeCursor(Square.ResizeDirection.All);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -171,7 +171,7 @@ namespace CyteNor
 
         private void grdInterior_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Undefined);
+            SetResizeCursor(Square.ResizeDirection.All);
         }
 
         private void grdInterior_MouseLeave(object sender, MouseEventArgs e)
@@ -185,7 +185,7 @@ namespace CyteNor
             {
                 IsMouseDown = true;
                 StartPoint = e.GetPosition(grd);
-                MouseDownFunction = Square.MouseDownFunctions.ScreenSelection;
+                MouseDownFunction = Square.MouseDownFunctions.Moving;
                 e.Handled = true;
             }
         }
@@ -371,7 +371,7 @@ namespace CyteNor
                 if (IsMouseDragging)
                 {
                     Point mousePoint = Mouse.GetPosition(grd);
-                    if (MouseDownFunction == Square.MouseDownFunctions.ScreenSelection)
+                    if (MouseDownFunction == Square.MouseDownFunctions.Moving)
                     {
                         ResizeBorderBackground(mousePoint.X - MouseDragOffset.X, mousePoint.Y - MouseDragOffset.Y, double.NaN, double.NaN);
                     }
@@ -379,7 +379,7 @@ namespace CyteNor
             }
             else
             {
-                MouseDownFunction = Square.MouseDownFunctions.None;
+                MouseDownFunction = Square.MouseDownFunctions.Nothing;
             }
         }
 
@@ -554,7 +554,7 @@ namespace CyteNor
             DragOriginalWidth = grdInterior.ActualWidth;
             DragMousePoint = mousePoint;
 
-            DragDirection = Square.ResizeDirection.Undefined;
+            DragDirection = Square.ResizeDirection.All;
             DragUseInverseHeightDifference = false;
             DragUseInverseWidthDifference = false;
             DragCaptureOnlyHeight = false;
@@ -578,7 +578,7 @@ namespace CyteNor
 
         private void SetDragResize(System.Drawing.Point mousePoint, Square.ResizeDirection resizeDirection)
         {
-            if ((resizeDirection == Square.ResizeDirection.Undefined) || (resizeDirection == Square.ResizeDirection.None)) { return; }
+            if ((resizeDirection == Square.ResizeDirection.All) || (resizeDirection == Square.ResizeDirection.None)) { return; }
 
             Matrix adjustedDpi = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
             Point transformedPoint = adjustedDpi.Transform(new Point((double)mousePoint.X, (double)mousePoint.Y));
@@ -645,7 +645,7 @@ namespace CyteNor
 
         private void SetResizeCursor(Square.ResizeDirection direction)
         {
-            if (direction == Square.ResizeDirection.Undefined)
+            if (direction == Square.ResizeDirection.All)
             {
                 Cursor = Cursors.SizeAll;
                 return;
@@ -695,7 +695,7 @@ namespace CyteNor
         {
             IsMouseDown = false;
             IsMouseDragging = false;
-            MouseDownFunction = Square.MouseDownFunctions.None;
+            MouseDownFunction = Square.MouseDownFunctions.Nothing;
         }
     }
 }

@@ -186,7 +186,7 @@ namespace CalvaLix
             // Load saved values
             JalriLixLogger.WriteLine("[UX] [Update] [SQUPDATER] Reading saved values", JalriLixLogger.JalriLixLoggingLevel.Verbose);
             RegistryPath = "Software\\" + CompanyName + "\\" + AppName + "\\AutoUpdate";
-            Dictionary<string, object> regValues = ZaltefenWindowsRegistry.GetAllValues(RegistryRootKeys.CurrentUser, RegistryPath);
+            Dictionary<string, object> regValues = ZaltefenWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath);
             string checkForUpdateStr = ParseRegistryValue(regValues, "CheckForUpdate");
             string savedLastCheckTimeStr = ParseRegistryValue(regValues, "LastCheckTime");
             string skipThisVersionStr = ParseRegistryValue(regValues, "SkipThisVersion");
@@ -261,7 +261,7 @@ namespace CalvaLix
                     try
                     {
                         RemindMeLater = true;
-                        ZaltefenWindowsRegistry.Write(RegistryRootKeys.CurrentUser, RegistryPath, "RemindMeLater", RemindMeLater.ToString());
+                        ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath, "RemindMeLater", RemindMeLater.ToString());
                     }
                     catch (Exception ex)
                     {
@@ -273,7 +273,7 @@ namespace CalvaLix
                     try
                     {
                         SkipThisVersion = LatestVersion.ToString();
-                        ZaltefenWindowsRegistry.Write(RegistryRootKeys.CurrentUser, RegistryPath, "SkipThisVersion", SkipThisVersion);
+                        ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath, "SkipThisVersion", SkipThisVersion);
                     }
                     catch (Exception ex)
                     {
@@ -424,7 +424,7 @@ namespace CalvaLix
                 try
                 {
                     RemindMeLater = false;
-                    ZaltefenWindowsRegistry.Write(RegistryRootKeys.CurrentUser, RegistryPath, "RemindMeLater", RemindMeLater.ToString());
+                    ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath, "RemindMeLater", RemindMeLater.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -561,7 +561,7 @@ namespace CalvaLix
                 try
                 {
                     _DidRunOnce = true;
-                    ZaltefenWindowsRegistry.Write(RegistryRootKeys.CurrentUser, RegistryPath, "DidRunOnce", DidRunOnce.ToString());
+                    ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath, "DidRunOnce", DidRunOnce.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -574,7 +574,7 @@ namespace CalvaLix
             try
             {
                 LastCheckTime = DateTime.Now;
-                ZaltefenWindowsRegistry.Write(RegistryRootKeys.CurrentUser, RegistryPath, "LastCheckTime", AlmeZa.ConvertDateTimeToString(LastCheckTime.Value));
+                ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, RegistryPath, "LastCheckTime", AlmeZa.ConvertDateTimeToString(LastCheckTime.Value));
             }
             catch (Exception ex)
             {
