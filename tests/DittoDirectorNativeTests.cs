@@ -24,7 +24,7 @@ namespace DittoDirector.Tests
             "room|7890|Basement|Password|secret|no\n" +
             "receiver|Basement Screen|no\n";
 
-        private static CallbackRecorder ConnectedToBoardRoom()
+        internal static CallbackRecorder ConnectedToBoardRoom()
         {
             var recorder = new CallbackRecorder(Rooms);
             recorder.Native.DTNativeGetConfigWithRoomCode("1234");

@@ -49,7 +49,7 @@ namespace DittoDirector
         {
             InitializeComponent();
 
-            ZaltefenSettings.AppName = "DittoDirector";
+            ZaltefenWindowsEnvironment.AppName = "DittoDirector";
 
             CalviRioWindowPositionTracker.BeginTrackingWindowPosition(
                 this,
@@ -65,15 +65,15 @@ namespace DittoDirector
 
             DittoNative.Setup(false, devApiServer);
 
-            Logger.I(TAG, "Ditto Director startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
+            Logger.Info(TAG, "Ditto Director startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
 
             // Log environment
-            Logger.I(TAG, "Environment settings");
-            Logger.I(TAG, "  OsVersion: " + ZaltefenWindowsEnvironment.OsVersion.ToString());
-            Logger.I(TAG, "  Service Pack: " + ZaltefenWindowsEnvironment.OsVersion.ServicePack);
-            Logger.I(TAG, "  Is 64-bit: " + ZaltefenWindowsEnvironment.Is64BitOs.ToString());
-            Logger.I(TAG, "  CurrentDirectory: " + ZaltefenWindowsEnvironment.CurrentDirectory.ToString());
-            Logger.I(TAG, " App Version: " + ZaltefenWindowsEnvironment.AppVersion);
+            Logger.Info(TAG, "Environment settings");
+            Logger.Info(TAG, "  OsVersion: " + ZaltefenWindowsEnvironment.OsVersion.ToString());
+            Logger.Info(TAG, "  Service Pack: " + ZaltefenWindowsEnvironment.OsVersion.ServicePack);
+            Logger.Info(TAG, "  Is 64-bit: " + ZaltefenWindowsEnvironment.Is64BitOs.ToString());
+            Logger.Info(TAG, "  CurrentDirectory: " + ZaltefenWindowsEnvironment.CurrentDirectory.ToString());
+            Logger.Info(TAG, " App Version: " + ZaltefenWindowsEnvironment.AppVersion);
 
             ContextMenu menu = new ContextMenu();
 
@@ -89,16 +89,16 @@ namespace DittoDirector
 
             if (DittoDirectorRegistrySettings.DisableAutoUpdates == false)
             {
-                Logger.I(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
+                Logger.Info(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
 
                 if (ZaltefenWindowsEnvironment.CheckIsUserAdmin()) App.CheckForUpdatesAsync(this.Dispatcher, false);
-                else Logger.I(TAG, "[UX] [Startup] [UPDATES] User is not admin, not checking for update automatically");
+                else Logger.Info(TAG, "[UX] [Startup] [UPDATES] User is not admin, not checking for update automatically");
             }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Logger.V(TAG, "Main Window Loaded");
+            Logger.Verbose(TAG, "Main Window Loaded");
 
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
 
@@ -118,7 +118,7 @@ namespace DittoDirector
             WindowPosition savedMainWindowPosition = DittoDirectorSettings.MainWindowPos;
             if (savedMainWindowPosition != null && !savedMainWindowPosition.ApplyPositionToWindow(this))
             {
-                Logger.E(TAG, "Failed to apply previous window position.");
+                Logger.Error(TAG, "Failed to apply previous window position.");
             }
         }
 
@@ -173,7 +173,7 @@ namespace DittoDirector
             else
             {
                 // if isConfigAvailable show checkbox
-                if (DittoNative.GetConfigStatus() == DittoDirectorNative.DTNConfigSearchStatus.ConfigSearchSucceeded
+                if (DittoNative.GetConfigStatus() == DittoDirectorNative.DTNConfigSearchStatus.Succeeded
                     && RoomCodeTextBox.Text.Length > 0)
                 {
                     RoomCodeCheckImage.Visibility = Visibility.Visible;
@@ -271,7 +271,7 @@ namespace DittoDirector
         {
             bool isConnected = NetworkInterface.GetIsNetworkAvailable();
 
-            Logger.I(TAG, "[UX] [MNWND] Has network connectivity: " + isConnected);
+            Logger.Info(TAG, "[UX] [MNWND] Has network connectivity: " + isConnected);
 
             if (isConnected)
             {
@@ -299,7 +299,7 @@ namespace DittoDirector
 
         internal static void CloseBecauseOfUpdating()
         {
-            Logger.I(TAG, "[UX] [Update] [CLOSE] Closing because of installing an update");
+            Logger.Info(TAG, "[UX] [Update] [CLOSE] Closing because of installing an update");
             MainWindowInstance.CloseDitto();
         }
 
@@ -368,14 +368,14 @@ namespace DittoDirector
 
             try
             {
-                Logger.V(TAG, "[UX] [DT] Saving window position: " + windowPosition.ToString());
+                Logger.Verbose(TAG, "[UX] [DT] Saving window position: " + windowPosition.ToString());
 
                 DittoDirectorSettings.MainWindowPos = windowPosition;
                 DittoDirectorSettings.SaveSettings();
             }
             catch (Exception ex)
             {
-                Logger.E(TAG, "[UX] [DT] ERROR: Could not save annotation toolbox window position.  Exception: " + ex.Message);
+                Logger.Error(TAG, "[UX] [DT] ERROR: Could not save annotation toolbox window position.  Exception: " + ex.Message);
             }
         }
 
@@ -415,7 +415,7 @@ namespace DittoDirector
 
         private void RoomCodeConnectButton_Click(object sender, RoutedEventArgs e)
         {
-            if (DittoNative.GetSecurityType() == DTNRemoteSecurityType.NoSecurity)
+            if (DittoNative.GetSecurityType() == DTNRemoteSecurityType.None)
             {
                 ShowModeratorControlsDisabled();
                 return;
@@ -512,11 +512,11 @@ namespace DittoDirector
             switch (e.Reason)
             {
                 case SessionSwitchReason.SessionLock:
-                    Logger.D(TAG, "[UX] Session locked. Attempting disconnects...");
+                    Logger.Debug(TAG, "[UX] Session locked. Attempting disconnects...");
                     SetAppState(AppStates.RoomCodeView);
                     break;
                 case SessionSwitchReason.SessionUnlock:
-                    Logger.D(TAG, "[UX] Session unlocked");
+                    Logger.Debug(TAG, "[UX] Session unlocked");
                     break;
             }
         }
@@ -539,16 +539,16 @@ namespace DittoDirector
                     {
                         if (ps.Data == 0)
                         {
-                            Logger.I(TAG, "GUID_CONSOLE_DISPLAY_STATE: display off");
+                            Logger.Info(TAG, "GUID_CONSOLE_DISPLAY_STATE: display off");
                             SetAppState(AppStates.RoomCodeView);
                         }
                         else if (ps.Data == 1)
                         {
-                            Logger.I(TAG, "GUID_CONSOLE_DISPLAY_STATE: display on");
+                            Logger.Info(TAG, "GUID_CONSOLE_DISPLAY_STATE: display on");
                         }
                         else if (ps.Data == 2)
                         {
-                            Logger.I(TAG, "GUID_CONSOLE_DISPLAY_STATE: display dimmed");
+                            Logger.Info(TAG, "GUID_CONSOLE_DISPLAY_STATE: display dimmed");
                         }
                     }
                     else if (ps.PowerSetting == GUID_SYSTEM_AWAYMODE)
@@ -575,13 +575,13 @@ namespace DittoDirector
             {
                 switch (status)
                 {
-                    case DTNConfigSearchStatus.ConfigSearchStarted:
+                    case DTNConfigSearchStatus.Started:
                         ConfigSearchStarted();
                         break;
-                    case DTNConfigSearchStatus.ConfigSearchFailed:
+                    case DTNConfigSearchStatus.Failed:
                         ConfigSearchFailed();
                         break;
-                    case DTNConfigSearchStatus.ConfigSearchSucceeded:
+                    case DTNConfigSearchStatus.Succeeded:
                         ConfigSearchSucceeded();
                         break;
                 }
@@ -590,7 +590,7 @@ namespace DittoDirector
 
         public void DTNativeRemoteDeviceWantsAuthCallback(DTNRemoteSecurityType securityType, string roomName)
         {
-            Logger.I(TAG, "Director wants auth callback: " + roomName);
+            Logger.Info(TAG, "Director wants auth callback: " + roomName);
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {

@@ -14,7 +14,7 @@ namespace DittoDirector
     public partial class PasswordWindow : Window
     {
         string PWText = null;
-        public DTNRemoteSecurityType SecurityType = DTNRemoteSecurityType.NoSecurity;
+        public DTNRemoteSecurityType SecurityType = DTNRemoteSecurityType.None;
         public string RoomName = null;
         public string Password = null;
         public bool SavePassword = false;
@@ -28,7 +28,7 @@ namespace DittoDirector
             ApplyLocalization();
             Activated += PasswordWindow_Activated;
 
-            if ((securityType == DTNRemoteSecurityType.Password_Medium) || (securityType == DTNRemoteSecurityType.Password_Moderator))
+            if ((securityType == DTNRemoteSecurityType.OnScreenCode) || (securityType == DTNRemoteSecurityType.OneTimeCode))
             {
                 Title = "Moderator Code";
                 PromptText.Text = "Please enter the on-screen moderator code for " + roomName + " once it appears."; // English Only
@@ -199,7 +199,7 @@ namespace DittoDirector
         private void GetPassword()
         {
             string pinPW = null;
-            bool display = ((SecurityType == DTNRemoteSecurityType.Password_Medium) || (SecurityType == DTNRemoteSecurityType.Password_Moderator));
+            bool display = ((SecurityType == DTNRemoteSecurityType.OnScreenCode) || (SecurityType == DTNRemoteSecurityType.OneTimeCode));
             if (display)
             {
                 pinPW = PIN1TextBox.Text + PIN2TextBox.Text + PIN3TextBox.Text + PIN4TextBox.Text;
