@@ -389,6 +389,7 @@ static bool LoadRoom(const char *roomsFile, const char *code, Room *room)
 {
     static const char *const securityNames[] = { "None", "OnScreenCode", "OneTimeCode", "Password" };
     static const char *const visibilityNames[] = { "ConnectAndShow", "ConnectAndHide", "Prompt" };
+    memset(room, 0, sizeof(Room));
     FILE *file = fopen(roomsFile, "r");
     if (file == NULL) {
         logf_(SQLogLevelE, "Unable to read the rooms file %s", roomsFile);
@@ -399,7 +400,6 @@ static bool LoadRoom(const char *roomsFile, const char *code, Room *room)
     char *fields[6];
     bool inRoom = false;
     DTRemoteDevice *receiver = NULL;
-    memset(room, 0, sizeof(Room));
     while (fgets(line, sizeof(line), file) != NULL) {
         int count = SplitFields(line, fields, 6);
         if (count == 6 && strcmp(fields[0], "room") == 0) {

@@ -59,15 +59,10 @@ internal unsafe struct DetailOpaqueBlock8
 	public void* block;
 }
 
+// Room for the Windows WSADATA of either bitness; WSAStartup fills it.
 internal unsafe struct WSAData
 {
-	public ushort wVersion;
-	public ushort wHighVersion;
-	public fixed sbyte szDescription[257];
-	public fixed sbyte szSystemStatus[129];
-	public ushort iMaxSockets;
-	public ushort iMaxUdpDg;
-	public sbyte* lpVendorInfo;
+	public fixed byte data[408];
 }
 
 internal unsafe struct __std_exception_data
@@ -85,17 +80,12 @@ internal unsafe struct _EXCEPTION_POINTERS
 internal enum __scrt_native_startup_state
 {
 	uninitialized = 0,
-	initializing = 1,
-	initialized = 2,
 }
 
 namespace b
 {
 	internal enum Progress
 	{
-		NotStarted = 0,
-		Started = 1,
-		Finished = 2,
 	}
 
 	internal unsafe struct LanguageSupport
