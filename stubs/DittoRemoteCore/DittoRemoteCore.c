@@ -583,8 +583,7 @@ void DTRemoteClientConnectToDevices(DTRemoteClient *client)
     } else {
         RoomClear(&client->room);
         client->room = current;
-        current.code = current.name = NULL;
-        current.receivers = NULL;
+        memset(&current, 0, sizeof(Room)); /* handed over to the client */
         int reachable = 0;
         for (SQList *item = client->room.receivers; item != NULL; item = item->next) {
             DTRemoteDevice *receiver = item->element;
