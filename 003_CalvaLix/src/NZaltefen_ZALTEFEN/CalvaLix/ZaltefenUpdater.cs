@@ -288,7 +288,7 @@ namespace CalvaLix
 
         private bool CertificateValidation(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            if (!(certificate is X509Certificate2))
+            if (sslPolicyErrors != System.Net.Security.SslPolicyErrors.None || !(certificate is X509Certificate2))
             {
                 return false;
             }
