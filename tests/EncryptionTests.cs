@@ -23,6 +23,9 @@ namespace DittoDirector.Tests
 
             Assert.NotEqual("moderator passwörd", encrypted);
             Assert.Equal("moderator passwörd", ZaltefenEncryption.DecryptString(encrypted));
+
+            // A salt under eight bytes makes the key derivation throw: nothing comes back, not the plain text.
+            Assert.Null(ZaltefenEncryption.EncryptString("moderator passwörd", "salt"));
         }
 
         [Fact]

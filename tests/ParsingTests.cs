@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using ElriBex;
 using Xunit;
 
@@ -32,6 +34,11 @@ namespace DittoDirector.Tests
             Assert.Equal(42, whole);
             Assert.False(CalviRioExtendedFunctionality.TryParseInt("4.2", -1, out whole));
             Assert.Equal(-1, whole);
+            Assert.True(CalviRioExtendedFunctionality.TryParseInt("0", 0, out whole));
+            Assert.True(CalviRioExtendedFunctionality.TryParseInt(42, -1, out whole));
+            Assert.Equal(42, whole);
+            Assert.True(CalviRioExtendedFunctionality.TryParseDouble(7, out number));
+            Assert.Equal(7, number);
 
             int? nullable;
             Assert.True(CalviRioExtendedFunctionality.TryParseNullableInt("7", out nullable));
@@ -51,18 +58,24 @@ namespace DittoDirector.Tests
             Assert.Equal(new DateTime(2020, 12, 31), date);
 
             Assert.False(CalviRioExtendedFunctionality.TryParseDateTime("not a date", out date));
+
+            Assert.True(CalviRioExtendedFunctionality.TryParseDateTime(new DateTime(2021, 3, 4), out date));
+            Assert.Equal(new DateTime(2021, 3, 4), date);
         }
 
         [Fact]
         public void WindowPositionStringIsReadBack()
         {
-            var position = new WindowPosition(10.5, -20, 800, 600, true);
+            var previousCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var position = new WindowPosition(10.5, -20, 800.25, 600, true);
 
             var readBack = WindowPosition.ParseFromString(position.ToString(), WindowPosition.DELIMITER);
+            Thread.CurrentThread.CurrentCulture = previousCulture;
 
             Assert.Equal(10.5, readBack.Left);
             Assert.Equal(-20, readBack.Top);
-            Assert.Equal(800, readBack.Width);
+            Assert.Equal(800.25, readBack.Width);
             Assert.Equal(600, readBack.Height);
             Assert.True(readBack.IsMaximized);
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using ElriBex;
 using Microsoft.Win32;
 using Xunit;
@@ -20,6 +22,7 @@ namespace DittoDirector.Tests
         {
             Assert.True(ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory, "Name", "Ditto", RegistryValueKind.String, true));
             Assert.True(ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory, "Count", 3, RegistryValueKind.DWord));
+            Assert.True(ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory + @"\AutoUpdate", "DidRunOnce", "True", RegistryValueKind.String, true));
 
             RegistryRootKeys foundIn;
             Assert.Equal("Ditto", ZaltefenWindowsRegistry.Read(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory, "Name", out foundIn));
@@ -28,6 +31,7 @@ namespace DittoDirector.Tests
             var values = ZaltefenWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory);
             Assert.Equal("Ditto", values["Name"]);
             Assert.Equal(3, values["Count"]);
+            Assert.Equal("True", values.Values.OfType<Dictionary<string, object>>().Single()["DidRunOnce"]);
 
             Assert.True(ZaltefenWindowsRegistry.Delete(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory, "Name"));
             Assert.Null(ZaltefenWindowsRegistry.Read(RegistryRootKeys.HKEY_CURRENT_USER, subDirectory, "Name"));

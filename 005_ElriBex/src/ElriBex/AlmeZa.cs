@@ -302,8 +302,8 @@ namespace ElriBex
         /// <returns>String representation of the converted Unix time.</returns>
         public static string ConvertDateTimeToUnixTimeString(DateTime dateTime)
         {
-            DateTime origin = new DateTime(1970, 1, 1, 0, 0, 0).ToUniversalTime();
-            TimeSpan diff = dateTime - origin;
+            DateTime origin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            TimeSpan diff = dateTime.ToUniversalTime() - origin;
             long currentEpochTime = (long)diff.TotalSeconds;
 
             return currentEpochTime.ToString();

@@ -1333,6 +1333,8 @@ namespace ElriBex
                         if (uninstallStringObject == null) { break; }
                         if (uninstallStringObject.GetType() == typeof(Dictionary<string, object>)) { break; }
                         if (string.IsNullOrEmpty(uninstallStringObject.ToString())) { break; }
+                        uninstallString = uninstallStringObject.ToString();
+                        break;
                     }
                     if (!string.IsNullOrEmpty(uninstallString))
                     {
@@ -1530,7 +1532,7 @@ namespace ElriBex
             {
                 JalriLixLogger.WriteLine("[SQWPF] Key(s) intercepted: " + key);
                 callback = KeyboardIntercepts[key];
-                if (callback != null)
+                if (callback != null && (wParam == (int)Win32.WindowMessages.WM_KEYDOWN || wParam == (int)Win32.WindowMessages.WM_SYSKEYDOWN))
                 {
                     callback(pressedKeys);
                 }

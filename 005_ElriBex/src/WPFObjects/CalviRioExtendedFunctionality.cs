@@ -17,7 +17,7 @@ namespace ElriBex
             if (convertFromType == null || convertToType == null)
                 return false;
 
-            if (convertFromType == convertToType)
+            if (convertFromType == convertToType || convertFromType == Nullable.GetUnderlyingType(convertToType))
                 return true;
 
             string convertFromValueTypeName = convertFromType.ToString().ToUpperInvariant();
@@ -32,6 +32,8 @@ namespace ElriBex
                 case "INT":
                 case "UINT":
                 case "SYSTEM.STRING":
+                case "SYSTEM.INT32":
+                case "SYSTEM.DOUBLE":
                 case "SYSTEM.UINT8":
                 case "SYSTEM.UINT16":
                 case "SYSTEM.UINT32":
@@ -399,13 +401,13 @@ where childItem : DependencyObject
             if (!CheckValueTypeForConversion(value.GetType(), typeof(double)))
                 return false;
 
-            string valueStr = value.ToString();
+            string valueStr = Convert.ToString(value, CultureInfo.InvariantCulture);
 
             try
             {
                 double resultInt = double.NaN;
                 double nanCheck = resultInt;
-                if (double.TryParse(valueStr, out resultInt))
+                if (double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out resultInt))
                 {
                     if (resultInt == nanCheck)
                     {
@@ -453,11 +455,13 @@ where childItem : DependencyObject
                         if (resultInt.ToString() == value.ToString())
                         {
                             result = resultInt;
+                            return true;
                         }
                     }
                     else
                     {
                         result = resultInt;
+                        return true;
                     }
                 }
             }
@@ -465,9 +469,6 @@ where childItem : DependencyObject
             {
                 result = defaultValue;
             }
-
-            if (result != defaultValue)
-                return true;
 
             return false;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -175,10 +176,10 @@ namespace ElriBex
         public override string ToString()
         {
             //Values are all delimited by commas
-            string strVal = this.Left.ToString() + DELIMITER + this.Top.ToString();
+            string strVal = this.Left.ToString(CultureInfo.InvariantCulture) + DELIMITER + this.Top.ToString(CultureInfo.InvariantCulture);
 
             if (!double.IsNaN(this.Width) && !double.IsNaN(this.Height))
-                strVal += DELIMITER + this.Width.ToString() + DELIMITER + this.Height.ToString();
+                strVal += DELIMITER + this.Width.ToString(CultureInfo.InvariantCulture) + DELIMITER + this.Height.ToString(CultureInfo.InvariantCulture);
 
             if (this.IsMaximized != null)
                 strVal += DELIMITER + this.IsMaximized.ToString();

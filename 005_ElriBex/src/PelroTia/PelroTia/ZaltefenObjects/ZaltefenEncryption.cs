@@ -43,7 +43,7 @@ namespace ElriBex
             {
                 return null;
             }
-            string encryptedValue = plainText;
+            string encryptedValue = null;
             byte[] clearBytes = Encoding.UTF8.GetBytes(plainText);
             if (CheckUseFIPS())
             {

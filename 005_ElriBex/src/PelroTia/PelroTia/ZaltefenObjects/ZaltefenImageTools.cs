@@ -270,7 +270,7 @@ namespace ElriBex
                     catch { }
                     if (img != null)
                     {
-                        ImageCache.Add(url, img);
+                        ImageCache[url] = img;
                     }
                 }
             }

@@ -56,9 +56,9 @@ namespace ElriBex
             bool useContextMenuClosedEvent = false;
             if (sender != null)
             {
-                if (sender.GetType() == typeof(System.Windows.Controls.Button) || sender.GetType() == typeof(System.Windows.Controls.Primitives.ToggleButton))
+                if (sender is System.Windows.Controls.Button || sender is System.Windows.Controls.Primitives.ToggleButton)
                 {
-                    if (sender.GetType() == typeof(System.Windows.Controls.Button))
+                    if (sender is System.Windows.Controls.Button)
                     {
                         System.Windows.Controls.Button senderButton = (System.Windows.Controls.Button)sender;
                         senderButton.Click -= RecaptureMouseAfterButton_Click;
@@ -68,7 +68,7 @@ namespace ElriBex
                             senderButton.ContextMenu.Closed += RecaptureMouseAfterContextMenu_Closed;
                         }
                     }
-                    else if (sender.GetType() == typeof(System.Windows.Controls.Primitives.ToggleButton))
+                    else if (sender is System.Windows.Controls.Primitives.ToggleButton)
                     {
                         ((System.Windows.Controls.Primitives.ToggleButton)sender).Click -= RecaptureMouseAfterButton_Click;
                     }
@@ -159,15 +159,15 @@ namespace ElriBex
 
         private static MouseControlType GetMouseControlType(Type type)
         {
-            if (type == typeof(Button))
+            if (typeof(Button).IsAssignableFrom(type))
             {
                 return MouseControlType.Button;
             }
-            if (type == typeof(Thumb))
+            if (typeof(Thumb).IsAssignableFrom(type))
             {
                 return MouseControlType.Thumb;
             }
-            if (type == typeof(ToggleButton))
+            if (typeof(ToggleButton).IsAssignableFrom(type))
             {
                 return MouseControlType.ToggleButton;
             }

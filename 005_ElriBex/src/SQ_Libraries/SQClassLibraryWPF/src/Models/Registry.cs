@@ -355,7 +355,7 @@ namespace ElriBex
                     }
                 }
             }
-            else
+            if (key.ValueCount > 0)
             {
                 var valueNames = key.GetValueNames();
                 foreach (var valueName in valueNames)
