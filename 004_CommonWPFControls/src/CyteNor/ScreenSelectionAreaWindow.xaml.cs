@@ -583,8 +583,8 @@ namespace CyteNor
             Matrix adjustedDpi = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
             Point transformedPoint = adjustedDpi.Transform(new Point((double)mousePoint.X, (double)mousePoint.Y));
             
-            DragOriginalLeft = LeftRect.Width + ScreenBoundsRectangle.Left;
-            DragOriginalTop = TopRect.Height + ScreenBoundsRectangle.Top;
+            DragOriginalLeft = LeftRect.Width;
+            DragOriginalTop = TopRect.Height;
             DragOriginalHeight = grdInterior.ActualHeight;
             DragOriginalWidth = grdInterior.ActualWidth;
             DragMousePoint = new System.Drawing.Point((int)transformedPoint.X, (int)transformedPoint.Y);

@@ -169,11 +169,11 @@ namespace CyteNor
       }
       else if (e.Property == MinValueProperty)
       {
-        AllowNegativeNumbers = MinValue > 0;
+        AllowNegativeNumbers = !(MinValue >= 0);
       }
       else if (e.Property == MaxValueProperty)
       {
-        AllowNegativeNumbers = MaxValue < 0;
+        AllowNegativeNumbers = MaxValue < 0 || !(MinValue >= 0);
       }
 
       if (MaxSignificantDigits.HasValue)
