@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using DittoDirectorNative;
 using Xunit;
 
@@ -104,7 +107,27 @@ namespace DittoDirector.Tests
                 Assert.Equal(DTNConnectionStartupVisibility.Prompt, receivers[0].Connections[1].StartupVisibility);
                 Assert.Equal(new[] { 3, 4 }, receivers[1].Connections.Select(c => c.ClientIndex));
                 Assert.Empty(receivers[2].Connections);
+
+                // Each listing retains the native receivers; the wrappers that are let go release them again.
+                int retained = RetainCount(receivers[0]);
+                ListAndLetGo(recorder.Native);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.Equal(retained, RetainCount(receivers[0]));
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ListAndLetGo(DittoDirectorNative.DittoDirectorNative native)
+        {
+            for (int i = 0; i < 10; i++)
+                native.GetDevices();
+        }
+
+        /// <summary>The stand-in core's retain count, the int after the object type at the head of each object.</summary>
+        private static unsafe int RetainCount(DittoRemoteDevice receiver)
+        {
+            return Marshal.ReadInt32(new IntPtr(receiver.GetNativeReceiver()), sizeof(int));
         }
 
         [Fact]

@@ -92,6 +92,11 @@ namespace DittoDirectorNative
 			RefreshConnections();
 		}
 
+		~DittoRemoteDevice()
+		{
+			Module1.SQObjectRelease(receiver);
+		}
+
 		public void RefreshConnections()
 		{
 			List<DittoRemoteConnection> newConnections = new List<DittoRemoteConnection>();
