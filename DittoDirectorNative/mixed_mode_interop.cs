@@ -3,17 +3,17 @@ internal partial class Module1
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static int ShutdownFlag;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress ProgressCurrent;
+	internal static CrtImplementationDetails.Progress ProgressCurrent;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress ProgressPending;
+	internal static CrtImplementationDetails.Progress ProgressPending;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static int InitializedFlag;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static bool LoadPending;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress ProgressPrevious;
+	internal static CrtImplementationDetails.Progress ProgressPrevious;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress ProgressFinal;
+	internal static CrtImplementationDetails.Progress ProgressFinal;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
@@ -373,22 +373,22 @@ internal partial class Module1
 
 	internal static void ThrowNestedLoadException(System.Exception innerException, System.Exception nestedException)
 	{
-		throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void ThrowLoadError(string errorMessage)
 	{
-		throw new b.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 
 	internal static void ThrowLoadErrorWithInner(string errorMessage, System.Exception innerException)
 	{
-		throw new b.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void RegisterUnloadHandler(System.EventHandler handler)
 	{
-		b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -406,7 +406,7 @@ internal partial class Module1
 	[System.Security.SecuritySafeCritical]
 	internal unsafe static int KeepCookieAlive(void* cookie)
 	{
-		System.GC.KeepAlive(2147483647);
+		System.GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
@@ -414,13 +414,13 @@ internal partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool ShouldUninitializeNative()
 	{
-		return ff() && !cz || fg() && !df && (int)__scrt_current_native_startup_state == 0;
+		return IsModuleInitialized() && !AppDomainExitCallbacksPending || IsDefaultAppDomain() && !ProcessExitCleanupPending && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized;
 	}
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsNativeStartupComplete()
 	{
-		return cx;
+		return NativeStartupComplete;
 	}
 
 	internal static void ResetInitializedFlag()
@@ -459,15 +459,15 @@ internal partial class Module1
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static void FailDefaultDomainInit(b.LanguageSupport* d)
+	internal unsafe static void FailDefaultDomainInit(CrtImplementationDetails.LanguageSupport* d)
 	{
 		SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		fj();
+		ThrowModuleLoadFailed();
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void FailUnloadRegistration(b.LanguageSupport* d)
+	internal unsafe static void FailUnloadRegistration(CrtImplementationDetails.LanguageSupport* d)
 	{
 		SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(new System.EventHandler(OnDomainUnload));
@@ -483,29 +483,29 @@ internal partial class Module1
 	internal unsafe static int RunExitCleanup(void* cookie)
 	{
 		_exit_callback();
-		cz = false;
-		if (dc)
+		AppDomainExitCallbacksPending = false;
+		if (CrtStartedByModule)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			dc = false;
+			CrtStartedByModule = false;
 		}
-		df = false;
+		ProcessExitCleanupPending = false;
 		return 0;
 	}
 
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 	[System.Runtime.ConstrainedExecution.PrePrepareMethod]
 	[System.Security.SecurityCritical]
-	internal static void OnDomainUnload(object A_0, System.EventArgs A_1)
+	internal static void OnDomainUnload(object sender, System.EventArgs e)
 	{
 		if (InitializedFlag != 0 && System.Threading.Interlocked.Exchange(ref ShutdownFlag, 1) == 0)
 		{
-			bool shouldRelease = System.Threading.Interlocked.Decrement(ref da) == 0;
+			bool shouldRelease = System.Threading.Interlocked.Decrement(ref ModulesLoaded) == 0;
 			RunAppExitCallback();
 			if (shouldRelease)
 			{
-				ga();
+				RunProcessExitCleanup();
 			}
 		}
 	}
@@ -513,15 +513,15 @@ internal partial class Module1
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-	internal unsafe static void ReleaseOnFailure(b.LanguageSupport* d, System.Exception innerException)
+	internal unsafe static void ReleaseOnFailure(CrtImplementationDetails.LanguageSupport* d, System.Exception innerException)
 	{
 		try
 		{
-			bool shouldRelease = System.Threading.Interlocked.Decrement(ref da) == 0;
+			bool shouldRelease = System.Threading.Interlocked.Decrement(ref ModulesLoaded) == 0;
 			RunAppExitCallback();
 			if (shouldRelease)
 			{
-				ga();
+				RunProcessExitCleanup();
 			}
 		}
 		catch(System.Exception exception)
@@ -535,14 +535,14 @@ internal partial class Module1
 	}
 
 	[System.Security.SecurityCritical]
-	internal unsafe static b.LanguageSupport* AllocateLanguageSupport(b.LanguageSupport* d)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* AllocateLanguageSupport(CrtImplementationDetails.LanguageSupport* d)
 	{
 		AllocateAppDomainHandle((OpaqueBlock8*)d);
 		return d;
 	}
 
 	[System.Security.SecurityCritical]
-	internal unsafe static void FreeLanguageSupport(b.LanguageSupport* d)
+	internal unsafe static void FreeLanguageSupport(CrtImplementationDetails.LanguageSupport* d)
 	{
 		FreeAppDomainHandle((OpaqueBlock8*)d);
 	}
@@ -550,23 +550,23 @@ internal partial class Module1
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void LoadNativeModule(b.LanguageSupport* d)
+	internal unsafe static void LoadNativeModule(CrtImplementationDetails.LanguageSupport* d)
 	{
 		bool lockTaken = false;
-System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
 			SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load.\n");
-System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
+			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				System.Threading.Interlocked.Increment(ref da);
+				System.Threading.Interlocked.Increment(ref ModulesLoaded);
 				lockTaken = true;
 			}
-			fx(d);
+			InitializeModule(d);
 		}
 		catch(System.Exception exception)
 		{
@@ -596,11 +596,11 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static OpaqueBlock8* SetLoadErrorMessage(OpaqueBlock8* d, string t)
+	internal unsafe static OpaqueBlock8* SetLoadErrorMessage(OpaqueBlock8* d, string message)
 	{
 		System.IntPtr handlePointer = new System.IntPtr(*(void**)d);
 		System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
-		handle.Target = t;
+		handle.Target = message;
 		return d;
 	}
 
@@ -641,7 +641,7 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 	internal unsafe static void SetManagedHandleValue(object value)
 	{
 		ManagedHandleSlot = null;
-		gm(value);
+		AllocateManagedHandle(value);
 	}
 
 	[System.Security.SecurityCritical]
@@ -649,7 +649,7 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool HasManagedHandle()
 	{
-		return gn() != null;
+		return ReadManagedHandle() != null;
 	}
 
 	[System.Security.SecurityCritical]
@@ -671,7 +671,7 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		RefCount = RefCount - 1;
 		if (RefCount == 0)
 		{
-			go();
+			FreeManagedHandle();
 		}
 	}
 
@@ -701,9 +701,9 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		{
 			System.IntPtr memory = System.Runtime.InteropServices.Marshal.AllocHGlobal(256);
 			void* encoded = EncodePointer(memory.ToPointer());
-			ds = (delegate*<void>*)encoded;
-			dw = ds;
-			dt = 32;
+			ProcessExitListBegin = (delegate*<void>*)encoded;
+			ProcessExitListEnd = ProcessExitListBegin;
+			ProcessExitListSize = 32;
 			ret = 1;
 		}
 		return ret;
@@ -728,7 +728,7 @@ System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 	[System.Diagnostics.DebuggerStepThrough]
 	internal static System.ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]

@@ -82,7 +82,7 @@ internal enum __scrt_native_startup_state
 	uninitialized = 0,
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal enum Progress
 	{
@@ -131,38 +131,38 @@ internal partial class Module1
 {
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
-	internal static bool cx; // native startup complete
-	internal static bool cz; // app domain exit callbacks pending
-	internal static bool dc; // CRT started by this module
-	internal static bool df; // process exit cleanup pending
-	internal static int da; // modules loaded
-	internal static unsafe delegate*<void>* ds; // process exit list
-	internal static unsafe delegate*<void>* dw; // end of the process exit list
-	internal static ulong dt; // process exit list size
+	internal static bool NativeStartupComplete;
+	internal static bool AppDomainExitCallbacksPending;
+	internal static bool CrtStartedByModule;
+	internal static bool ProcessExitCleanupPending;
+	internal static int ModulesLoaded;
+	internal static unsafe delegate*<void>* ProcessExitListBegin;
+	internal static unsafe delegate*<void>* ProcessExitListEnd;
+	internal static ulong ProcessExitListSize;
 
-	internal static bool ff() { return InitializedFlag != 0; }
+	internal static bool IsModuleInitialized() { return InitializedFlag != 0; }
 
-	internal static bool fg() { return System.AppDomain.CurrentDomain.IsDefaultAppDomain(); }
+	internal static bool IsDefaultAppDomain() { return System.AppDomain.CurrentDomain.IsDefaultAppDomain(); }
 
-	internal static void fj() { ThrowLoadError("The C++ module failed to load.\n"); }
+	internal static void ThrowModuleLoadFailed() { ThrowLoadError("The C++ module failed to load.\n"); }
 
-	internal static unsafe void fx(b.LanguageSupport* d)
+	internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* d)
 	{
 		_initatexit_app_domain();
 		InitializedFlag = 1;
-		cx = true;
+		NativeStartupComplete = true;
 	}
 
-	internal static unsafe void ga() { RunExitCleanup(null); }
+	internal static unsafe void RunProcessExitCleanup() { RunExitCleanup(null); }
 
-	internal static unsafe void gm(object value)
+	internal static unsafe void AllocateManagedHandle(object value)
 	{
 		ManagedHandleSlot = System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc(value)).ToPointer();
 	}
 
-	internal static System.ValueType gn() { return GetManagedHandleValue(); }
+	internal static System.ValueType ReadManagedHandle() { return GetManagedHandleValue(); }
 
-	internal static unsafe void go()
+	internal static unsafe void FreeManagedHandle()
 	{
 		if (ManagedHandleSlot != null)
 		{
@@ -173,7 +173,7 @@ internal partial class Module1
 
 	internal static unsafe void _app_exit_callback() { RunExitList(__onexitbegin_app_domain, __onexitend_app_domain); }
 
-	internal static unsafe void _exit_callback() { RunExitList(ds, dw); }
+	internal static unsafe void _exit_callback() { RunExitList(ProcessExitListBegin, ProcessExitListEnd); }
 
 	// Calls, last first, the functions registered between the two encoded ends of an exit list.
 	private static unsafe void RunExitList(delegate*<void>* encodedBegin, delegate*<void>* encodedEnd)
