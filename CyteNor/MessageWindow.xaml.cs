@@ -1,5 +1,3 @@
-using System;
-using System.CodeDom.Compiler;
 using ElriBex;
 
 namespace CyteNor

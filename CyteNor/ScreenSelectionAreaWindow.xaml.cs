@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Point = System.Windows.Point;
-using Square = ElriBex.ZaltefenMouse;
+using ZaltefenMouse = ElriBex.ZaltefenMouse;
 
 namespace CyteNor
 {
@@ -27,13 +27,13 @@ namespace CyteNor
 
         public bool InProcessOfManuallySettingValue = false;
         public Rectangle InternalBoundsRectangle;
-        public Square.MouseDownFunctions MouseDownFunction;
+        public ZaltefenMouse.MouseDownFunctions MouseDownFunction;
         public Rectangle ScreenBoundsRectangle;
 
         private Window DragAreaMaskWindow = null;
         private bool DragCaptureOnlyHeight;
         private bool DragCaptureOnlyWidth;
-        private Square.ResizeDirection DragDirection;
+        private ZaltefenMouse.ResizeDirection DragDirection;
         private bool DragHeightCanChangeTop;
         private System.Drawing.Point DragLastCurrentMousePoint;
         private System.Drawing.Point DragMousePoint;
@@ -97,7 +97,7 @@ namespace CyteNor
         /********************* Events **********************/
         private void BottomResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Bottom);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.Bottom);
         }
 
         private void BottomResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -108,12 +108,12 @@ namespace CyteNor
         private void BottomResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.Bottom);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.Bottom);
         }
 
         private void BottomLeftResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.BottomLeft);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.BottomLeft);
         }
 
         private void BottomLeftResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -124,12 +124,12 @@ namespace CyteNor
         private void BottomLeftResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.BottomLeft);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.BottomLeft);
         }
 
         private void BottomRightResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.BottomRight);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.BottomRight);
         }
 
         private void BottomRightResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -140,7 +140,7 @@ namespace CyteNor
         private void BottomRightResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.BottomRight);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.BottomRight);
         }
 
         private void btnCancel_MouseEnter(object sender, MouseEventArgs e)
@@ -150,7 +150,7 @@ namespace CyteNor
 
         private void btnCancel_MouseLeave(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.All);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.All);
         }
 
         private void btnSelect_MouseEnter(object sender, MouseEventArgs e)
@@ -160,7 +160,7 @@ namespace CyteNor
 
         private void btnSelect_MouseLeave(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.All);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.All);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -171,12 +171,12 @@ namespace CyteNor
 
         private void grdInterior_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.All);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.All);
         }
 
         private void grdInterior_MouseLeave(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.None);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.None);
         }
 
         private void grdInterior_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -185,14 +185,14 @@ namespace CyteNor
             {
                 IsMouseDown = true;
                 StartPoint = e.GetPosition(grd);
-                MouseDownFunction = Square.MouseDownFunctions.Moving;
+                MouseDownFunction = ZaltefenMouse.MouseDownFunctions.Moving;
                 e.Handled = true;
             }
         }
 
         private void LeftResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Left);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.Left);
         }
 
         private void LeftResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -203,12 +203,12 @@ namespace CyteNor
         private void LeftResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.Left);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.Left);
         }
 
         private void RightResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Right);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.Right);
         }
 
         private void RightResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -219,7 +219,7 @@ namespace CyteNor
         private void RightResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.Right);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.Right);
         }
 
         private void ScreenSelectionAreaWindow_GiveFeedback(object sender, GiveFeedbackEventArgs e)
@@ -294,7 +294,7 @@ namespace CyteNor
 
         private void TopResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.Top);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.Top);
         }
 
         private void TopResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -305,12 +305,12 @@ namespace CyteNor
         private void TopResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.Top);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.Top);
         }
 
         private void TopLeftResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.TopLeft);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.TopLeft);
         }
 
         private void TopLeftResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -321,12 +321,12 @@ namespace CyteNor
         private void TopLeftResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.TopLeft);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.TopLeft);
         }
 
         private void TopRightResizeBorder_MouseEnter(object sender, MouseEventArgs e)
         {
-            SetResizeCursor(Square.ResizeDirection.TopRight);
+            SetResizeCursor(ZaltefenMouse.ResizeDirection.TopRight);
         }
 
         private void TopRightResizeBorder_MouseLeave(object sender, MouseEventArgs e)
@@ -337,7 +337,7 @@ namespace CyteNor
         private void TopRightResizeBorder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
-            SetDragResize(mousePoint, Square.ResizeDirection.TopRight);
+            SetDragResize(mousePoint, ZaltefenMouse.ResizeDirection.TopRight);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -371,7 +371,7 @@ namespace CyteNor
                 if (IsMouseDragging)
                 {
                     Point mousePoint = Mouse.GetPosition(grd);
-                    if (MouseDownFunction == Square.MouseDownFunctions.Moving)
+                    if (MouseDownFunction == ZaltefenMouse.MouseDownFunctions.Moving)
                     {
                         ResizeBorderBackground(mousePoint.X - MouseDragOffset.X, mousePoint.Y - MouseDragOffset.Y, double.NaN, double.NaN);
                     }
@@ -379,7 +379,7 @@ namespace CyteNor
             }
             else
             {
-                MouseDownFunction = Square.MouseDownFunctions.Nothing;
+                MouseDownFunction = ZaltefenMouse.MouseDownFunctions.Nothing;
             }
         }
 
@@ -554,7 +554,7 @@ namespace CyteNor
             DragOriginalWidth = grdInterior.ActualWidth;
             DragMousePoint = mousePoint;
 
-            DragDirection = Square.ResizeDirection.All;
+            DragDirection = ZaltefenMouse.ResizeDirection.All;
             DragUseInverseHeightDifference = false;
             DragUseInverseWidthDifference = false;
             DragCaptureOnlyHeight = false;
@@ -576,9 +576,9 @@ namespace CyteNor
             DestroyDragAreaMask();
         }
 
-        private void SetDragResize(System.Drawing.Point mousePoint, Square.ResizeDirection resizeDirection)
+        private void SetDragResize(System.Drawing.Point mousePoint, ZaltefenMouse.ResizeDirection resizeDirection)
         {
-            if ((resizeDirection == Square.ResizeDirection.All) || (resizeDirection == Square.ResizeDirection.None)) { return; }
+            if ((resizeDirection == ZaltefenMouse.ResizeDirection.All) || (resizeDirection == ZaltefenMouse.ResizeDirection.None)) { return; }
 
             Matrix adjustedDpi = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
             Point transformedPoint = adjustedDpi.Transform(new Point((double)mousePoint.X, (double)mousePoint.Y));
@@ -598,34 +598,34 @@ namespace CyteNor
             DragWidthCanChangeLeft = false;
             switch (resizeDirection)
             {
-                case Square.ResizeDirection.Bottom:
+                case ZaltefenMouse.ResizeDirection.Bottom:
                     DragCaptureOnlyHeight = true;
                     break;
-                case Square.ResizeDirection.BottomLeft:
+                case ZaltefenMouse.ResizeDirection.BottomLeft:
                     DragUseInverseWidthDifference = true;
                     DragWidthCanChangeLeft = true;
                     break;
-                case Square.ResizeDirection.Left:
+                case ZaltefenMouse.ResizeDirection.Left:
                     DragUseInverseWidthDifference = true;
                     DragCaptureOnlyWidth = true;
                     DragWidthCanChangeLeft = true;
                     break;
-                case Square.ResizeDirection.TopLeft:
+                case ZaltefenMouse.ResizeDirection.TopLeft:
                     DragUseInverseHeightDifference = true;
                     DragUseInverseWidthDifference = true;
                     DragHeightCanChangeTop = true;
                     DragWidthCanChangeLeft = true;
                     break;
-                case Square.ResizeDirection.Top:
+                case ZaltefenMouse.ResizeDirection.Top:
                     DragUseInverseHeightDifference = true;
                     DragCaptureOnlyHeight = true;
                     DragHeightCanChangeTop = true;
                     break;
-                case Square.ResizeDirection.TopRight:
+                case ZaltefenMouse.ResizeDirection.TopRight:
                     DragUseInverseHeightDifference = true;
                     DragHeightCanChangeTop = true;
                     break;
-                case Square.ResizeDirection.Right:
+                case ZaltefenMouse.ResizeDirection.Right:
                     DragCaptureOnlyWidth = true;
                     break;
             }
@@ -643,9 +643,9 @@ namespace CyteNor
             DestroyDragAreaMask();
         }
 
-        private void SetResizeCursor(Square.ResizeDirection direction)
+        private void SetResizeCursor(ZaltefenMouse.ResizeDirection direction)
         {
-            if (direction == Square.ResizeDirection.All)
+            if (direction == ZaltefenMouse.ResizeDirection.All)
             {
                 Cursor = Cursors.SizeAll;
                 return;
@@ -653,28 +653,28 @@ namespace CyteNor
 
             switch (direction)
             {
-                case Square.ResizeDirection.Bottom:
+                case ZaltefenMouse.ResizeDirection.Bottom:
                     Cursor = Cursors.SizeNS;
                     break;
-                case Square.ResizeDirection.BottomLeft:
+                case ZaltefenMouse.ResizeDirection.BottomLeft:
                     Cursor = Cursors.SizeNESW;
                     break;
-                case Square.ResizeDirection.BottomRight:
+                case ZaltefenMouse.ResizeDirection.BottomRight:
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case Square.ResizeDirection.Left:
+                case ZaltefenMouse.ResizeDirection.Left:
                     Cursor = Cursors.SizeWE;
                     break;
-                case Square.ResizeDirection.Right:
+                case ZaltefenMouse.ResizeDirection.Right:
                     Cursor = Cursors.SizeWE;
                     break;
-                case Square.ResizeDirection.Top:
+                case ZaltefenMouse.ResizeDirection.Top:
                     Cursor = Cursors.SizeNS;
                     break;
-                case Square.ResizeDirection.TopLeft:
+                case ZaltefenMouse.ResizeDirection.TopLeft:
                     Cursor = Cursors.SizeNWSE;
                     break;
-                case Square.ResizeDirection.TopRight:
+                case ZaltefenMouse.ResizeDirection.TopRight:
                     Cursor = Cursors.SizeNESW;
                     break;
                 default:
@@ -695,7 +695,7 @@ namespace CyteNor
         {
             IsMouseDown = false;
             IsMouseDragging = false;
-            MouseDownFunction = Square.MouseDownFunctions.Nothing;
+            MouseDownFunction = ZaltefenMouse.MouseDownFunctions.Nothing;
         }
     }
 }
