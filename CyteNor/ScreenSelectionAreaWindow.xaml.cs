@@ -257,7 +257,7 @@ namespace CyteNor
             System.Drawing.Point mousePoint = System.Windows.Forms.Control.MousePosition;
 
             Matrix adjustedDpi = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
-            Point transformedPoint = adjustedDpi.Transform(new Point((double)mousePoint.X, (double)mousePoint.Y));
+            Point transformedPoint = adjustedDpi.Transform(new Point(mousePoint.X, mousePoint.Y));
             System.Drawing.Point adjustedMousePoint = new System.Drawing.Point((int)transformedPoint.X, (int)transformedPoint.Y);
 
             if ((DragLastCurrentMousePoint.X == adjustedMousePoint.X) && (DragLastCurrentMousePoint.Y == adjustedMousePoint.Y)) { return; }
@@ -581,7 +581,7 @@ namespace CyteNor
             if ((resizeDirection == ZaltefenMouse.ResizeDirection.All) || (resizeDirection == ZaltefenMouse.ResizeDirection.None)) { return; }
 
             Matrix adjustedDpi = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
-            Point transformedPoint = adjustedDpi.Transform(new Point((double)mousePoint.X, (double)mousePoint.Y));
+            Point transformedPoint = adjustedDpi.Transform(new Point(mousePoint.X, mousePoint.Y));
             
             DragOriginalLeft = LeftRect.Width;
             DragOriginalTop = TopRect.Height;

@@ -296,7 +296,7 @@ internal partial class Module1
 	internal unsafe static string SQStringToManaged(_SQString* sqString)
 	{
 		string retString = null;
-		if (sqString != null && SQStringGetLength(sqString) > 0U && SQObjectGetType((void*)sqString) == _SQObjectType.OT_STRING)
+		if (sqString != null && SQStringGetLength(sqString) > 0U && SQObjectGetType(sqString) == _SQObjectType.OT_STRING)
 		{
 			retString = new string(SQStringCString(sqString));
 		}

@@ -448,13 +448,13 @@ namespace ElriBex
             {
                 if (timeInSeconds >= (60 * 60))
                 {
-                    hours = (int)(timeInSeconds / (60 * 60));
+                    hours = timeInSeconds / (60 * 60);
                 }
 
-                minutes = (int)((timeInSeconds / 60) - (hours * 60));
+                minutes = (timeInSeconds / 60) - (hours * 60);
             }
 
-            seconds = (int)(timeInSeconds - ((minutes * 60) + (hours * 60 * 60)));
+            seconds = timeInSeconds - ((minutes * 60) + (hours * 60 * 60));
 
             return hours.ToString("00") + ":"
                  + minutes.ToString("00") + ":"

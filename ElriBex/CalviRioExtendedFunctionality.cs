@@ -151,7 +151,7 @@ where childItem : DependencyObject
             {
                 double preRoundWraps = formattedText.Width / constrainingWidth;
                 numberOfWraps = (int)preRoundWraps;
-                if (preRoundWraps - ((double)numberOfWraps) > 0.1)
+                if (preRoundWraps - numberOfWraps > 0.1)
                     numberOfWraps = numberOfWraps + 1;
             }
 

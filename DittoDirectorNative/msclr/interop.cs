@@ -26,12 +26,12 @@ namespace msclr.interop
 
         private void DestroyCore()
         {
-            Module1.FreeBlock((void*)_ptr);
+            Module1.FreeBlock(_ptr);
         }
 
         private void FinalizeCore()
         {
-            Module1.FreeBlock((void*)_ptr);
+            Module1.FreeBlock(_ptr);
         }
 
         protected virtual void Dispose(bool disposing)
