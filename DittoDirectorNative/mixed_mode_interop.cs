@@ -461,7 +461,7 @@ internal partial class Module1
 	[System.Security.SecuritySafeCritical]
 	internal unsafe static void FailDefaultDomainInit(CrtImplementationDetails.LanguageSupport* d)
 	{
-		SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetLoadErrorMessage((gcroot*)d, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		ThrowModuleLoadFailed();
 	}
 
@@ -469,7 +469,7 @@ internal partial class Module1
 	[System.Security.SecurityCritical]
 	internal unsafe static void FailUnloadRegistration(CrtImplementationDetails.LanguageSupport* d)
 	{
-		SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load during registration for the unload events.\n");
+		SetLoadErrorMessage((gcroot*)d, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(new System.EventHandler(OnDomainUnload));
 	}
 
@@ -537,14 +537,14 @@ internal partial class Module1
 	[System.Security.SecurityCritical]
 	internal unsafe static CrtImplementationDetails.LanguageSupport* AllocateLanguageSupport(CrtImplementationDetails.LanguageSupport* d)
 	{
-		AllocateAppDomainHandle((OpaqueBlock8*)d);
+		AllocateAppDomainHandle((gcroot*)d);
 		return d;
 	}
 
 	[System.Security.SecurityCritical]
 	internal unsafe static void FreeLanguageSupport(CrtImplementationDetails.LanguageSupport* d)
 	{
-		FreeAppDomainHandle((OpaqueBlock8*)d);
+		FreeAppDomainHandle((gcroot*)d);
 	}
 
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
@@ -556,7 +556,7 @@ internal partial class Module1
 		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetLoadErrorMessage((OpaqueBlock8*)d, "The C++ module failed to load.\n");
+			SetLoadErrorMessage((gcroot*)d, "The C++ module failed to load.\n");
 			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -574,7 +574,7 @@ internal partial class Module1
 			{
 				ReleaseOnFailure(d, exception);
 			}
-			ThrowLoadErrorWithInner(GetLoadErrorMessage((OpaqueBlock8*)d), exception);
+			ThrowLoadErrorWithInner(GetLoadErrorMessage((gcroot*)d), exception);
 		}
 		catch
 		{
@@ -582,12 +582,12 @@ internal partial class Module1
 			{
 				ReleaseOnFailure(d, null);
 			}
-			ThrowLoadErrorWithInner(GetLoadErrorMessage((OpaqueBlock8*)d), null);
+			ThrowLoadErrorWithInner(GetLoadErrorMessage((gcroot*)d), null);
 		}
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static string GetLoadErrorMessage(OpaqueBlock8* d)
+	internal unsafe static string GetLoadErrorMessage(gcroot* d)
 	{
 		System.IntPtr handlePointer = new System.IntPtr(*(void**)d);
 		System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
@@ -596,7 +596,7 @@ internal partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static OpaqueBlock8* SetLoadErrorMessage(OpaqueBlock8* d, string message)
+	internal unsafe static gcroot* SetLoadErrorMessage(gcroot* d, string message)
 	{
 		System.IntPtr handlePointer = new System.IntPtr(*(void**)d);
 		System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
@@ -606,7 +606,7 @@ internal partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal unsafe static void FreeAppDomainHandle(OpaqueBlock8* d)
+	internal unsafe static void FreeAppDomainHandle(gcroot* d)
 	{
 		System.IntPtr handlePointer = new System.IntPtr(*(void**)d);
 		System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
@@ -616,7 +616,7 @@ internal partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static OpaqueBlock8* AllocateAppDomainHandle(OpaqueBlock8* d)
+	internal unsafe static gcroot* AllocateAppDomainHandle(gcroot* d)
 	{
 		System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(null);
 		System.IntPtr handlePointer = (System.IntPtr)handle;

@@ -49,9 +49,10 @@ internal enum DTRemoteSecurityType
 	Password = 3,
 }
 
-internal unsafe struct OpaqueBlock8
+// C++/CLI's gcroot<T>: a GCHandle to a managed object, kept in native memory.
+internal unsafe struct gcroot
 {
-	public void* block;
+	public void* handle;
 }
 
 internal unsafe struct DetailOpaqueBlock8
@@ -90,7 +91,7 @@ namespace CrtImplementationDetails
 
 	internal unsafe struct LanguageSupport
 	{
-		public OpaqueBlock8 errorMessageHandle;
+		public gcroot errorMessageHandle;
 	}
 
 	internal class ThisModule
