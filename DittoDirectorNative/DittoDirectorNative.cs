@@ -220,7 +220,7 @@ namespace DittoDirectorNative
 				_SQList* item;
 				do {
 					item = devicesWaitingForAuth;
-					_DTRemoteDevice* device = *((_DTRemoteDevice**)item);
+					_DTRemoteDevice* device = (_DTRemoteDevice*)item->element;
 					item = Module1.SQListRemove(item, device);
 					devicesWaitingForAuth = item;
 				} while (item != null);
