@@ -318,14 +318,24 @@ namespace ElriBex
         {
             if (icon == null) return null;
 
-            IntPtr hBitmap = icon.ToBitmap().GetHbitmap(); //Get pointer to 32bpp HBITMAP
-            ImageSource wpfBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero,
-                Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-
-            if (!IconUtil.DeleteObject(hBitmap))  //Delete the pointer we created
+            IntPtr hBitmap;
+            using (System.Drawing.Bitmap bitmap = icon.ToBitmap())
             {
-                ElriBex.JalriLixLogger.WriteLine(
-                    "[SQWPF] [ICON] ERROR: Unable to delete pointer to icon bitmap. Slight memory leak.");
+                hBitmap = bitmap.GetHbitmap(); //Get pointer to 32bpp HBITMAP
+            }
+            ImageSource wpfBitmap;
+            try
+            {
+                wpfBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero,
+                    Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                if (!IconUtil.DeleteObject(hBitmap))  //Delete the pointer we created
+                {
+                    ElriBex.JalriLixLogger.WriteLine(
+                        "[SQWPF] [ICON] ERROR: Unable to delete pointer to icon bitmap. Slight memory leak.");
+                }
             }
             return wpfBitmap; //Return the WPF bitmap
         }

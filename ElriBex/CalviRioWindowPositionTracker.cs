@@ -115,6 +115,8 @@ namespace ElriBex
         }
         private void ClearPositionTrackingEvents()
         {
+            PositionChangedTimer.Stop();
+
             if (Window == null)
                 return;
 
@@ -170,7 +172,7 @@ namespace ElriBex
 
             //Ensure there isn't an existing position tracking object associated with this window
             if (CalviRioWindowPositionTracker.WindowPositionTrackingDictionary.ContainsKey(window))
-                CalviRioWindowPositionTracker.WindowPositionTrackingDictionary.Remove(window);
+                CalviRioWindowPositionTracker.StopTrackingWindowPosition(window);
 
             CalviRioWindowPositionTracker createdTracker = new CalviRioWindowPositionTracker(window, windowPositionChangedDelegate);
 

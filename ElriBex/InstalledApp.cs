@@ -174,6 +174,7 @@ namespace ElriBex
             var installedApp = new InstalledApp
             {
                 ID = id,
+                IDisGUID = false,
                 Name = appName,
                 InstallLocation = shortcutTarget,
                 Icon = iconImage,

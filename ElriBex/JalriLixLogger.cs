@@ -95,7 +95,7 @@ namespace ElriBex
                 using (StreamWriter outputFile = new StreamWriter(OutputFilePath, true, Encoding.UTF8))
                 {
                     string time = AlmeZa.ConvertDateTimeToSortableString(DateTime.Now);
-                    string logLevel = level.ToString().Substring(0, 1);
+                    string logLevel = level.ToString();
 
                     outputFile.WriteLine(time + ", " + logLevel + ": " + line);
                     outputFile.Flush();

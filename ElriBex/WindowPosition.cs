@@ -103,10 +103,10 @@ namespace ElriBex
             if (double.IsNaN(this.Left) && double.IsNaN(this.Top) && double.IsNaN(this.Width) && double.IsNaN(this.Height) && this.IsMaximized == null)
                 return false;
 
-            int windowLeft = (int)this.Left;
-            int windowRight = (int)this.Left + (int)(double.IsNaN(this.Width) ? 0 : this.Width);
-            int windowTop = (int)this.Top;
-            int windowBottom = (int)this.Top + (int)(double.IsNaN(this.Height) ? 0 : this.Height);
+            int windowLeft = (int)(double.IsNaN(this.Left) ? window.Left : this.Left);
+            int windowRight = windowLeft + (int)(double.IsNaN(this.Width) ? 0 : this.Width);
+            int windowTop = (int)(double.IsNaN(this.Top) ? window.Top : this.Top);
+            int windowBottom = windowTop + (int)(double.IsNaN(this.Height) ? 0 : this.Height);
 
             foreach (System.Windows.Forms.Screen aScreen in System.Windows.Forms.Screen.AllScreens.ToList())
             {
@@ -180,6 +180,8 @@ namespace ElriBex
 
             if (!double.IsNaN(this.Width) && !double.IsNaN(this.Height))
                 strVal += DELIMITER + this.Width.ToString(CultureInfo.InvariantCulture) + DELIMITER + this.Height.ToString(CultureInfo.InvariantCulture);
+            else if (this.IsMaximized != null)
+                strVal += DELIMITER + DELIMITER; //Empty size fields keep the maximized state in the fifth field
 
             if (this.IsMaximized != null)
                 strVal += DELIMITER + this.IsMaximized.ToString();

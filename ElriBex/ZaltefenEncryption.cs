@@ -127,7 +127,7 @@ namespace ElriBex
                 JalriLixLogger.WriteLine("Unable to decrypt string. Length not divisible by 8. Length: " + encryptedBytes.Length, JalriLixLogger.JalriLixLoggingLevel.Production);
                 return string.Empty;
             }
-            string decryptedString = encryptedString;
+            string decryptedString = string.Empty;
             if (CheckUseFIPS())
             {
                 string decryptedValue = DecryptWithFIPS(encryptedBytes);
@@ -198,13 +198,15 @@ namespace ElriBex
             try
             {
                 byte[] KEYBytes = Encoding.UTF8.GetBytes(KEY);
-                TripleDESCryptoServiceProvider FIPSEncryptor = new TripleDESCryptoServiceProvider();
-                FIPSEncryptor.Key = KEYBytes;
-                FIPSEncryptor.Mode = CipherMode.ECB;
-                FIPSEncryptor.Padding = PaddingMode.PKCS7;
-                byte[] clearBytes = FIPSEncryptor.CreateDecryptor().TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
-                FIPSEncryptor.Clear();
-                decryptedValue = Encoding.UTF8.GetString(clearBytes);
+                using (TripleDESCryptoServiceProvider FIPSEncryptor = new TripleDESCryptoServiceProvider())
+                {
+                    FIPSEncryptor.Key = KEYBytes;
+                    FIPSEncryptor.Mode = CipherMode.ECB;
+                    FIPSEncryptor.Padding = PaddingMode.PKCS7;
+                    byte[] clearBytes = FIPSEncryptor.CreateDecryptor().TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
+                    FIPSEncryptor.Clear();
+                    decryptedValue = Encoding.UTF8.GetString(clearBytes);
+                }
             }
             catch (Exception e)
             {
@@ -268,7 +270,7 @@ namespace ElriBex
             {
                 text = XmlConvert.DecodeName(text);
             }
-            text = text.Replace("&amp;", "&").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'");
+            text = text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
             return text;
         }
         #endregion

@@ -58,6 +58,7 @@ namespace ElriBex
                 catch (Exception e)
                 {
                     JalriLixLogger.WriteLine("[UX] [SQWPF] [IMG] Unable to load image from file path: " + filePath + ". Exception: " + e.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
+                    fileStream.Dispose();
                     return null;
                 }
                 if (img == null)
@@ -218,8 +219,11 @@ namespace ElriBex
                 }
                 if (responseStream == null)
                 {
+                    httpClient.Dispose();
                     return null;
                 }
+                using (httpClient)
+                using (responseStream)
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
                     try

@@ -94,6 +94,10 @@ namespace ElriBex
 
         private static void RecaptureMouseAfterSlider_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (sender is Thumb)
+            {
+                ((Thumb)sender).DragCompleted -= RecaptureMouseAfterSlider_LostFocus;
+            }
             RecaptureMouse(null);
         }
 

@@ -528,7 +528,7 @@ namespace ElriBex
 
             try
             {
-                _RegisteredOrganization = ZaltefenWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, "SOFTWARE//Microsoft//Windows NT//CurrentVersion", "RegisteredOwner");
+                _RegisteredOrganization = ZaltefenWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "RegisteredOrganization");
             }
             catch (Exception ex)
             {
@@ -548,30 +548,39 @@ namespace ElriBex
                 JalriLixLogger.WriteLine("Unable to retrieve OS info (memory).  Exception: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
             }
 
-            ManagementClass baseBoard = new ManagementClass("Win32_BIOS");
-            if (baseBoard != null)
+            try
             {
-                foreach (ManagementObject obj in baseBoard.GetInstances())
+                ManagementClass baseBoard = new ManagementClass("Win32_BIOS");
+                if (baseBoard != null)
                 {
-                    try
+                    foreach (ManagementObject obj in baseBoard.GetInstances())
                     {
-                        String biosManufacturerName = obj["Manufacturer"].ToString();
-                        if (String.IsNullOrWhiteSpace(biosManufacturerName) == false && biosManufacturerName.ToUpper() != ZaltefenWindowsEnvironment.DEFAULTTOBEFILLEDBYOEMMESSAGE)
+                        try
                         {
-                            String biosSerialNumber = obj["SerialNumber"].ToString();
-                            if (String.IsNullOrWhiteSpace(biosSerialNumber) == false && biosSerialNumber.ToUpper() != ZaltefenWindowsEnvironment.DEFAULTTOBEFILLEDBYOEMMESSAGE)
+                            String biosManufacturerName = obj["Manufacturer"].ToString();
+                            if (String.IsNullOrWhiteSpace(biosManufacturerName) == false && biosManufacturerName.ToUpper() != ZaltefenWindowsEnvironment.DEFAULTTOBEFILLEDBYOEMMESSAGE)
                             {
-                                _BiosManufacturerAndSerial = biosManufacturerName + ":" + biosSerialNumber;
-                                break;
+                                String biosSerialNumber = obj["SerialNumber"].ToString();
+                                if (String.IsNullOrWhiteSpace(biosSerialNumber) == false && biosSerialNumber.ToUpper() != ZaltefenWindowsEnvironment.DEFAULTTOBEFILLEDBYOEMMESSAGE)
+                                {
+                                    _BiosManufacturerAndSerial = biosManufacturerName + ":" + biosSerialNumber;
+                                    break;
+                                }
                             }
                         }
+                        catch (Exception ex)
+                        {
+                            JalriLixLogger.WriteLine("Exception getting bios manufacturer and serial: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
+                            break;
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        JalriLixLogger.WriteLine("Exception getting bios manufacturer and serial: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
-                        break;
-                    }
+
+                    baseBoard.Dispose();
                 }
+            }
+            catch (Exception ex)
+            {
+                JalriLixLogger.WriteLine("Unable to retrieve OS info (bios manufacturer/serial).  Exception: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
             }
 
             EnvironmentChecked = true;
@@ -1004,53 +1013,57 @@ namespace ElriBex
             status = BatteryStatuses.Unknown;
             level = double.NaN;
 
-            ManagementClass batteryInfo = new ManagementClass("Win32_Battery");
-            ManagementObjectCollection collection = batteryInfo.GetInstances();
-            if (collection != null && collection.Count > 0)
+            using (ManagementClass batteryInfo = new ManagementClass("Win32_Battery"))
             {
-                foreach (ManagementObject b in collection)
+                using (ManagementObjectCollection collection = batteryInfo.GetInstances())
                 {
-                    PropertyData statusProperty = b.Properties["BatteryStatus"];
-                    if (statusProperty == null)
+                    if (collection != null && collection.Count > 0)
                     {
-                        JalriLixLogger.WriteLine("[SQ] Unable to get properties on battery.", JalriLixLogger.JalriLixLoggingLevel.Production);
-                        return;
-                    }
-
-                    if (statusProperty.Value == null)
-                    {
-                        JalriLixLogger.WriteLine("[SQ] Unable to get property value on battery.", JalriLixLogger.JalriLixLoggingLevel.Production);
-                        return;
-                    }
-
-                    if (Enum.IsDefined(typeof(BatteryStatuses), statusProperty.Value) == false)
-                    {
-                        JalriLixLogger.WriteLine("[SQ] Battery status is not defined in list of statuses.", JalriLixLogger.JalriLixLoggingLevel.Production);
-                        return;
-                    }
-
-                    if (statusProperty != null && statusProperty.Value != null && Enum.IsDefined(typeof(BatteryStatuses), statusProperty.Value))
-                    {
-                        status = (BatteryStatuses)statusProperty.Value;
-
-                        double estimatedChargeRemaining = double.NaN;
-                        if (!CalviRioExtendedFunctionality.TryParseDouble(b["EstimatedChargeRemaining"], out estimatedChargeRemaining)) { break; }
-                        if (double.IsNaN(estimatedChargeRemaining)) { break; }
-                        if (estimatedChargeRemaining >= 1)
+                        foreach (ManagementObject b in collection)
                         {
-                            level = estimatedChargeRemaining / 100; //convert from whole # to decimal
+                            PropertyData statusProperty = b.Properties["BatteryStatus"];
+                            if (statusProperty == null)
+                            {
+                                JalriLixLogger.WriteLine("[SQ] Unable to get properties on battery.", JalriLixLogger.JalriLixLoggingLevel.Production);
+                                return;
+                            }
+
+                            if (statusProperty.Value == null)
+                            {
+                                JalriLixLogger.WriteLine("[SQ] Unable to get property value on battery.", JalriLixLogger.JalriLixLoggingLevel.Production);
+                                return;
+                            }
+
+                            if (Enum.IsDefined(typeof(BatteryStatuses), statusProperty.Value) == false)
+                            {
+                                JalriLixLogger.WriteLine("[SQ] Battery status is not defined in list of statuses.", JalriLixLogger.JalriLixLoggingLevel.Production);
+                                return;
+                            }
+
+                            if (statusProperty != null && statusProperty.Value != null && Enum.IsDefined(typeof(BatteryStatuses), statusProperty.Value))
+                            {
+                                status = (BatteryStatuses)statusProperty.Value;
+
+                                double estimatedChargeRemaining = double.NaN;
+                                if (!CalviRioExtendedFunctionality.TryParseDouble(b["EstimatedChargeRemaining"], out estimatedChargeRemaining)) { break; }
+                                if (double.IsNaN(estimatedChargeRemaining)) { break; }
+                                if (estimatedChargeRemaining >= 1)
+                                {
+                                    level = estimatedChargeRemaining / 100; //convert from whole # to decimal
+                                }
+                                else
+                                {
+                                    level = estimatedChargeRemaining; //from https://stackoverflow.com/questions/32712803/searching-batterys-state-of-charge-in-the-registry
+                                }
+                                return;
+                            }
                         }
-                        else
-                        {
-                            level = estimatedChargeRemaining; //from https://stackoverflow.com/questions/32712803/searching-batterys-state-of-charge-in-the-registry
-                        }
-                        return;
+                    }
+                    else
+                    {
+                        JalriLixLogger.WriteLine("[SQ] No batteries detected on this machine.", JalriLixLogger.JalriLixLoggingLevel.Production);
                     }
                 }
-            }
-            else
-            {
-                JalriLixLogger.WriteLine("[SQ] No batteries detected on this machine.", JalriLixLogger.JalriLixLoggingLevel.Production);
             }
         }
 
@@ -1162,10 +1175,10 @@ namespace ElriBex
             domainUser.Name = currentUserName;
             domainUser.DomainName = domainUserName;
 
-            string domainPath = "LDAP://{0}.com/DC={0},DC=com";
+            string domainPath = "LDAP://{0}";
             string userPath = @"(&(samAccountName={0})(objectCategory=person)(objectClass=user))";
             
-            string dirPath = domainPath.Replace("{0}", domainUserName);
+            string dirPath = domainPath.Replace("{0}", Environment.GetEnvironmentVariable("USERDNSDOMAIN"));
             string userSearch = userPath.Replace("{0}", currentUserName);
 
             SearchResult result = null;            
@@ -1181,10 +1194,12 @@ namespace ElriBex
 
                     try
                     {
-                        var users = dirSearcher.FindAll();
-                        if (users.Count > 0)
+                        using (var users = dirSearcher.FindAll())
                         {
-                            result = users[0];
+                            if (users.Count > 0)
+                            {
+                                result = users[0];
+                            }
                         }
                     }
                     catch (Exception ex)
@@ -1405,6 +1420,7 @@ namespace ElriBex
                 HwndSource source = new HwndSource(parameters);
                 System.Windows.Point tempPoint = new System.Windows.Point(0, 0);
                 tempPoint = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(bounds.Width, bounds.Height));
+                source.Dispose();
                 width = tempPoint.X;
                 height = tempPoint.Y;
 
@@ -1512,6 +1528,7 @@ namespace ElriBex
                             List<System.Windows.Forms.Keys> modifierKeys = GetModifierKeys();
                             if (modifierKeys.Count > 0)
                             {
+                                modifierKeys.Reverse();
                                 foreach (System.Windows.Forms.Keys mKey in modifierKeys)
                                 {
                                     key = mKey.ToString().ToUpper() + "+" + key;

@@ -526,9 +526,12 @@ namespace ElriBex
                 bool createKeyNeeded = false;
                 try
                 {
-                    if (hiveKey.OpenSubKey(subDirectory) != null)
+                    using (RegistryKey existingKey = hiveKey.OpenSubKey(subDirectory))
                     {
-                        createKeyNeeded = true;
+                        if (existingKey != null)
+                        {
+                            createKeyNeeded = true;
+                        }
                     }
                 }
                 catch
@@ -539,9 +542,12 @@ namespace ElriBex
                 {
                     try
                     {
-                        if (hiveKey.CreateSubKey(subDirectory) != null)
+                        using (RegistryKey createdKey = hiveKey.CreateSubKey(subDirectory))
                         {
-                            JalriLixLogger.WriteLine("[SQWPF] [REG] Created key: " + rootDirectory.ToString() + " " + subDirectory);
+                            if (createdKey != null)
+                            {
+                                JalriLixLogger.WriteLine("[SQWPF] [REG] Created key: " + rootDirectory.ToString() + " " + subDirectory);
+                            }
                         }
                     }
                     catch (Exception e)
@@ -595,6 +601,13 @@ namespace ElriBex
             {
                 JalriLixLogger.WriteLine("Unable to delete from registry (" + (hiveKey == null ? subDirectory : hiveKey.ToString()) + "). Exception: " + e.Message, JalriLixLogger.JalriLixLoggingLevel.Production);
                 return false;
+            }
+            finally
+            {
+                if (hiveKey != null)
+                {
+                    hiveKey.Close();
+                }
             }
 
             return true;

@@ -24,6 +24,9 @@ namespace DittoDirector.Tests
             Assert.NotEqual("moderator passwörd", encrypted);
             Assert.Equal("moderator passwörd", ZaltefenEncryption.DecryptString(encrypted));
 
+            // Text that neither algorithm can decrypt comes back empty, not as the cipher text.
+            Assert.Equal(string.Empty, ZaltefenEncryption.DecryptString(encrypted, "another salt"));
+
             // A salt under eight bytes makes the key derivation throw: nothing comes back, not the plain text.
             Assert.Null(ZaltefenEncryption.EncryptString("moderator passwörd", "salt"));
         }
@@ -47,6 +50,14 @@ namespace DittoDirector.Tests
             Assert.Equal(string.Empty, ZaltefenEncryption.DecryptString("not base64!"));
             Assert.Equal(string.Empty, ZaltefenEncryption.DecryptString(Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5 })));
             Assert.Null(ZaltefenEncryption.DecryptString(""));
+        }
+
+        [Fact]
+        public void XmlSafeStringIsReadBack()
+        {
+            const string text = "Tom & Jerry's <room> \"&lt;1234&gt;\"";
+
+            Assert.Equal(text, ZaltefenEncryption.ConvertFromXMLSafeString(ZaltefenEncryption.ConvertToXMLSafeString(text)));
         }
     }
 }

@@ -83,6 +83,9 @@ namespace DittoDirector.Tests
             Assert.Equal(5, locationOnly.Left);
             Assert.True(double.IsNaN(locationOnly.Width));
             Assert.Null(locationOnly.IsMaximized);
+
+            var maximizedWithoutSize = WindowPosition.ParseFromString(new WindowPosition(5, 6, double.NaN, double.NaN, true).ToString(), WindowPosition.DELIMITER);
+            Assert.True(maximizedWithoutSize.IsMaximized);
             Assert.Null(WindowPosition.ParseFromString("no delimiter", WindowPosition.DELIMITER));
         }
     }
