@@ -201,7 +201,7 @@ namespace CyteNor
         }
         else
         {
-          text = this.Text.Replace(this.SelectedText, e.Text);
+          text = this.Text.Remove(this.SelectionStart, this.SelectionLength).Insert(this.SelectionStart, e.Text);
         }
 
         e.Handled = !TextIsValid(this, text);

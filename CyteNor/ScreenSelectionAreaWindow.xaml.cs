@@ -91,6 +91,10 @@ namespace CyteNor
             {
                 selectionRectangle = initialSelectionRectangle.Value;
             }
+            LastLeft = selectionRectangle.Left;
+            LastTop = selectionRectangle.Top;
+            LastRight = selectionRectangle.Right;
+            LastBottom = selectionRectangle.Bottom;
             ResizeBorderBackground(selectionRectangle.X, selectionRectangle.Y, selectionRectangle.Width, selectionRectangle.Height);
         }
 
@@ -181,7 +185,7 @@ namespace CyteNor
 
         private void grdInterior_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.Source == grdInterior)
+            if (e.Source == grdInterior && e.ChangedButton == MouseButton.Left)
             {
                 IsMouseDown = true;
                 StartPoint = e.GetPosition(grd);
