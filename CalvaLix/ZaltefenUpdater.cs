@@ -53,7 +53,7 @@ namespace CalvaLix
         private ImageSource AppIcon;
         private string AppName;
         private AppUpdateWindow AppUpdateWindowInstance;
-        private static List<Attribute> AssemblyAttributes;
+        private List<Attribute> AssemblyAttributes;
         private Assembly AssemblyToUpdate;
         private string CompanyName;
         private bool EnableStatsUpdate;
@@ -141,8 +141,8 @@ namespace CalvaLix
             // Load app name and company name
             var attr = FindAttribute(typeof(AssemblyProductAttribute)) as AssemblyProductAttribute;
             var comp = FindAttribute(typeof(AssemblyCompanyAttribute)) as AssemblyCompanyAttribute;
-            AppName = attr.Product;
-            CompanyName = comp.Company;
+            AppName = attr != null ? attr.Product : null;
+            CompanyName = comp != null ? comp.Company : null;
 
             // Check to see app name is null/empty
             if (string.IsNullOrWhiteSpace(AppName))
@@ -233,6 +233,7 @@ namespace CalvaLix
             }
 
             // Validate server certificates
+            ServicePointManager.ServerCertificateValidationCallback -= CertificateValidation;
             ServicePointManager.ServerCertificateValidationCallback += CertificateValidation;
 
             // Send profile if this is first time update has run
@@ -286,7 +287,7 @@ namespace CalvaLix
             }
         }
 
-        private bool CertificateValidation(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private static bool CertificateValidation(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             if (sslPolicyErrors != System.Net.Security.SslPolicyErrors.None || !(certificate is X509Certificate2))
             {
@@ -334,7 +335,14 @@ namespace CalvaLix
 
         void DelegateDidCallback(IAsyncResult ar)
         {
-
+            try
+            {
+                ((CheckForUpdatesAsyncDelegate)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                JalriLixLogger.WriteLine("[UX] [Update] [SQUPDATER] ERROR: Unable to check for updates.  Exception: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
+            }
         }
 
         void DownloadAndCheckUpdate()
@@ -531,13 +539,15 @@ namespace CalvaLix
                     {
                         if (xmlReader.Name == "item")
                         {
-                            if (LatestVersion == null || latestVersion.CompareTo(LatestVersion) > 0)
+                            if (latestVersion != null && (LatestVersion == null || latestVersion.CompareTo(LatestVersion) > 0))
                             {
                                 LatestVersion = latestVersion;
                                 LatestReleaseNotesLink = releaseNotesLink != null ? releaseNotesLink.Trim() : releaseNotesLink;
                                 LatestDownloadLink = downloadLink != null ? downloadLink.Trim() : downloadLink;
                                 LatestDsaSignature = dsaSignature != null ? dsaSignature.Trim() : dsaSignature;
                             }
+                            latestVersion = null;
+                            releaseNotesLink = downloadLink = dsaSignature = null;
                         }
                     }
                 }
@@ -546,6 +556,10 @@ namespace CalvaLix
             {
                 JalriLixLogger.WriteLine("[UX] [Update] [SQUPDATER] ERROR: Unable to parse appcast.  Exception: " + ex.Message, JalriLixLogger.JalriLixLoggingLevel.Error);
                 return false;
+            }
+            finally
+            {
+                appCastStream.Close();
             }
 
             // Log available version
@@ -667,21 +681,24 @@ namespace CalvaLix
                 try
                 {
                     // Write request stream
-                    Stream requestStream = statsWebReq.GetRequestStream();
-                    requestStream.Write(bytes, 0, bytes.Length);
-                    requestStream.Close();
+                    using (Stream requestStream = statsWebReq.GetRequestStream())
+                    {
+                        requestStream.Write(bytes, 0, bytes.Length);
+                    }
 
                     // Get response
-                    HttpWebResponse webResp = (HttpWebResponse)statsWebReq.GetResponse();
-                    if (webResp.StatusCode == HttpStatusCode.OK)
+                    using (HttpWebResponse webResp = (HttpWebResponse)statsWebReq.GetResponse())
                     {
-                        JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER] Successfully sent system profile", JalriLixLogger.JalriLixLoggingLevel.Verbose);
-                    }
-                    else
-                    {
-                        JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER] Error sending system profile", JalriLixLogger.JalriLixLoggingLevel.Error);
-                        JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER]    status code: " + webResp.StatusCode.ToString(), JalriLixLogger.JalriLixLoggingLevel.Error);
-                        JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER]    status desc: " + webResp.StatusDescription, JalriLixLogger.JalriLixLoggingLevel.Error);
+                        if (webResp.StatusCode == HttpStatusCode.OK)
+                        {
+                            JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER] Successfully sent system profile", JalriLixLogger.JalriLixLoggingLevel.Verbose);
+                        }
+                        else
+                        {
+                            JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER] Error sending system profile", JalriLixLogger.JalriLixLoggingLevel.Error);
+                            JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER]    status code: " + webResp.StatusCode.ToString(), JalriLixLogger.JalriLixLoggingLevel.Error);
+                            JalriLixLogger.WriteLine("[UX] [Update] [Stats] [SQUPDATER]    status desc: " + webResp.StatusDescription, JalriLixLogger.JalriLixLoggingLevel.Error);
+                        }
                     }
                 }
                 catch (Exception ex)
