@@ -110,6 +110,7 @@ namespace DittoDirector
             // Subscribe for power setting notifications.
             // Also see https://msdn.microsoft.com/en-us/library/windows/desktop/aa363431(v=vs.85).aspx
             RegisterPowerSettingNotification(windowInterop.Handle, ref GUID_CONSOLE_DISPLAY_STATE, DEVICE_NOTIFY_WINDOW_HANDLE);
+            RegisterPowerSettingNotification(windowInterop.Handle, ref GUID_SYSTEM_AWAYMODE, DEVICE_NOTIFY_WINDOW_HANDLE);
             
             // channel for changes in session state(lock screen)
             SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
